@@ -1,0 +1,24 @@
+using System.Security.Principal;
+
+namespace PelriRia.SharePoint.Statistics.altarel
+{
+    internal class MLUtils
+    {
+        public static bool IsBuildV15
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public static bool IsCurrentUserMachineAdmin()
+        {
+            bool isElevated;
+            WindowsIdentity identity = WindowsIdentity.GetCurrent();
+            WindowsPrincipal principal = new WindowsPrincipal(identity);
+            isElevated = principal.IsInRole(WindowsBuiltInRole.Administrator);
+            return isElevated;
+        }
+    }
+}
