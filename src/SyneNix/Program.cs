@@ -16,9 +16,9 @@ namespace PelriRia.SharePoint.Statistics.altarel
 
             const string OPERATION = "-o";
             string strOperation = args[0];
-            string outputOperation = args[1];
+            string command = args[1];
 
-            if (strOperation != OPERATION || (outputOperation != "mlstrestartsptimer" && outputOperation != "mlstcopyappbincontent"))
+            if (strOperation != OPERATION || (command != "mlstrestartsptimer" && command != "mlstcopyappbincontent"))
             {
                 ShowCommandLineError();
                 return -2;
@@ -27,19 +27,19 @@ namespace PelriRia.SharePoint.Statistics.altarel
             string output;
             int result = 0;
                 
-            switch (outputOperation)
+            switch (command)
             {
                 case "mlstrestartsptimer":
                 {
                     MLRestartSPTimer cmd = new MLRestartSPTimer();
-                    result = cmd.Run(outputOperation, null, out output);
+                    result = cmd.Run(command, null, out output);
                     Console.WriteLine(output);
                     break;
                 }
                 case "mlstcopyappbincontent":
                 {
                     MLCopyAppBinContent cmd = new MLCopyAppBinContent();
-                    result = cmd.Run(outputOperation, null, out output);
+                    result = cmd.Run(command, null, out output);
                     Console.WriteLine(output);
                     break;
                 }
