@@ -31,19 +31,19 @@ namespace PelriRia.SharePoint.Statistics.altarel
             bool bErrors = false;
 
             //resolve path for stsadm.exe
-            string spHive = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+            string stsadmPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
             if (MLUtils.IsBuildV15)
             {
-                spHive += @"\Microsoft Shared\web server extensions\15\BIN\stsadm.exe";
+                stsadmPath += @"\Microsoft Shared\web server extensions\15\BIN\stsadm.exe";
             }
             else
             {
                 //2010
-                spHive += @"\Microsoft Shared\web server extensions\14\BIN\stsadm.exe";
+                stsadmPath += @"\Microsoft Shared\web server extensions\14\BIN\stsadm.exe";
             }
 
             //uses remote process execution via WMI
-            string remoteCmd = string.Format("{0} -o copyappbincontent", spHive);
+            string remoteCmd = string.Format("{0} -o copyappbincontent", stsadmPath);
 
             foreach (SPWebServiceInstance instance in cs.Instances)
             {
