@@ -14,11 +14,9 @@ namespace PelriRia.SharePoint.Statistics.altarel
 
         public static bool IsCurrentUserMachineAdmin()
         {
-            bool isElevated;
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
             WindowsPrincipal principal = new WindowsPrincipal(identity);
-            isElevated = principal.IsInRole(WindowsBuiltInRole.Administrator);
-            return isElevated;
+            return principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
     }
 }
